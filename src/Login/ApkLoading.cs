@@ -3,11 +3,6 @@ using UnityEngine.UI;
 using System;
 using Assets.Plugins.Scripts.Util;
 using Assets.Plugins.Scripts.Comlib;
-using Assets.Plugins.Scripts.Events;
-using Assets.Plugins.Scripts.VersionUpdate;
-using Assets.Plugins.Scripts.Song.Npc;
-using Assets.Plugins.Scripts.WindowUI;
-using Assets.Plugins.Scripts.Blood;
 using Assets.Plugins.Scripts.PlatForm;
 
 namespace Assets.Plugins.Scripts.Login
