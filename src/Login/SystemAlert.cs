@@ -30,7 +30,7 @@ namespace Assets.Plugins.Scripts.Login
             // The short form shows only the centre button, which runs sure.
             Show(msg, sure, null, label, "取消", true, TextAnchor.MiddleCenter);
         }
-        public void Show(string msg, Action sure, Action cancel, string sureLabel = "确定", string cancelLabel = "取消", bool onlySure = true, TextAnchor align = TextAnchor.MiddleCenter)
+        public void Show(string msg, Action sure, Action cancel, string sureLabel = "确定", string cancelLabel = "取消", bool onlySure = false, TextAnchor align = TextAnchor.MiddleCenter)
         {
             _isShowing = true;
             if (_alert == null)
