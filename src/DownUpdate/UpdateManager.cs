@@ -39,6 +39,7 @@ namespace Assets.Plugins.Scripts.DownUpdate
         private uint _checkNetWorkKey = 0;
         private int _updateTime = 0;
         private uint _updateKey = 0;
+        private int _unZipLeft = 0;
 
         public UpdateManager()
         {
@@ -205,6 +206,7 @@ namespace Assets.Plugins.Scripts.DownUpdate
             //获取一堆下载地址，循环来一个一个下载，下载完成后，解压zip包放到本地的散列文件路径下
             JsonData updateList = JsonUtil.GetJsonData(jsonData, "UpdateList", JsonUtil.jsonNotNull);
             int listLen = updateList.Count;
+            _unZipLeft = listLen;
             GameSendLose.SendLose("10404");
             for (int i = 0; i < listLen; i++) {
                 JsonData listData = updateList[i];
@@ -286,7 +288,10 @@ namespace Assets.Plugins.Scripts.DownUpdate
                     });
                 }
                 Single<MainDriver>.Instance.Invoke(()=> {
-                    completeAction(jsonData);
+                    //最后一个包解压完才进游戏
+                    if (--_unZipLeft == 0) {
+                        completeAction(jsonData);
+                    }
                 });
             });
         }
