@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using Assets.Plugins.Scripts.Comlib;
@@ -23,8 +24,7 @@ public abstract class Scene : IDisposable
     static readonly TextWriter console = TextWriter.Synchronized(new StringWriter(output));
     protected readonly string folder = Path.Combine(Path.GetTempPath(), "update-server");
     protected readonly string url = SystemConfig.GetSysCfg("UpdateUrl").Replace("/check", "/");
-    readonly string sysCfg = Path.Combine(Path.GetDirectoryName(typeof(Scene).Assembly.Location), "Resources", "SysCfg.json");
-    readonly string sysCfgText;
+    static readonly FieldInfo sysCfg = typeof(SystemConfig).GetField("_sysCfg", BindingFlags.NonPublic | BindingFlags.Static);
     Server _server;
 
     static Scene()
@@ -34,7 +34,6 @@ public abstract class Scene : IDisposable
 
     protected Scene()
     {
-        sysCfgText = File.ReadAllText(sysCfg);
         if (Main.uiRoot != null)
         {
             ApkLoading.Instance.Dispose();
@@ -72,7 +71,8 @@ public abstract class Scene : IDisposable
         {
             _server.Stop();
         }
-        File.WriteAllText(sysCfg, sysCfgText);
+        // the build config is read again from its file
+        sysCfg.SetValue(null, null);
     }
 
     /// <summary>Starts the stand-in update server over folder at the build config's port.</summary>
@@ -100,7 +100,8 @@ public abstract class Scene : IDisposable
     /// <summary>Sets a key of the build config for this test.</summary>
     protected void SetSysCfg(string key, string value)
     {
-        File.WriteAllText(sysCfg, sysCfgText.Replace("\"" + key + "\": \"" + SystemConfig.GetSysCfg(key) + "\"", "\"" + key + "\": \"" + value + "\""));
+        SystemConfig.GetSysCfg(key);
+        ((JsonData)sysCfg.GetValue(null))[key] = value;
     }
 
     protected static string Output

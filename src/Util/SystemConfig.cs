@@ -12,6 +12,7 @@ namespace Assets.Plugins.Scripts.Util
     {
         public static string gmUrl = string.Empty;
         public static string resStaticAddr = string.Empty;
+        private static JsonData _sysCfg;
         private static JsonData _extCfg;
 
         public static string AppVersion
@@ -70,12 +71,16 @@ namespace Assets.Plugins.Scripts.Util
         }
 
         /// <summary>
-        /// A key of the build's config; "" when it is missing.
+        /// A key of the build's config; "" when it is missing. Read once, on the main thread, so
+        /// that the download thread may ask too.
         /// </summary>
         public static string GetSysCfg(string key)
         {
-            TextAsset cfg = Resources.Load("SysCfg") as TextAsset;
-            return JsonUtil.GetJsonString(JsonMapper.ToObject(cfg.text), key, JsonUtil.jsonOption);
+            if (_sysCfg == null)
+            {
+                _sysCfg = JsonMapper.ToObject((Resources.Load("SysCfg") as TextAsset).text);
+            }
+            return JsonUtil.GetJsonString(_sysCfg, key, JsonUtil.jsonOption);
         }
 
         /// <summary>
