@@ -45,6 +45,7 @@ public abstract class Scene : IDisposable
         Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
         Application.quitRequested = false;
         SystemConfig.gmUrl = string.Empty;
+        // MainDriver is made on the thread that runs the frames, as Main does
         Single<MainDriver>.Instance.enabled = true;
         // the timers that earlier tests left running
         for (uint key = EventQueue.AddTimer(0, 0, null); key > 0; key--)
