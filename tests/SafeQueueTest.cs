@@ -1,3 +1,4 @@
+using System.Reflection;
 using System.Threading.Tasks;
 using Assets.Plugins.Scripts.Comlib.Tools;
 using Xunit;
@@ -20,5 +21,25 @@ public class SafeQueueTest
             Assert.Equal(i.ToString(), queue.Dequeue());
         }
         Assert.Null(queue.Dequeue());
+    }
+
+    [Fact]
+    public void TryMethodsReleaseOnlyTheLockTheyTook()
+    {
+        SafeQueue<string> queue = new SafeQueue<string>();
+        FieldInfo taked = typeof(SafeQueue<string>).GetField("_isTaked", BindingFlags.NonPublic | BindingFlags.Instance);
+        string t;
+        // another thread holds the lock for all attempts
+        taked.SetValue(queue, 1);
+        Assert.False(queue.TryEnqueue("a"));
+        Assert.False(queue.TryDequeue(out t));
+        Assert.Equal(1, taked.GetValue(queue));
+
+        taked.SetValue(queue, 0);
+        Assert.True(queue.TryEnqueue("a"));
+        Assert.True(queue.TryDequeue(out t));
+        Assert.Equal("a", t);
+        Assert.False(queue.TryDequeue(out t));
+        Assert.Equal(0, taked.GetValue(queue));
     }
 }

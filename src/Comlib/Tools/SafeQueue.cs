@@ -62,12 +62,14 @@ namespace Assets.Plugins.Scripts.Comlib.Tools
         public bool TryEnqueue(TType t)
         {
             var i = 0;
+            var taked = false;
             try
             {
                 for (i = 0; i < trycount; i++)
                 {
                     if (Interlocked.Exchange(ref _isTaked, 1) == 0)
                     {
+                        taked = true;
                         _queue.Enqueue(t);
                         return true;
                     }
@@ -76,18 +78,23 @@ namespace Assets.Plugins.Scripts.Comlib.Tools
             }
             finally
             {
-                Thread.VolatileWrite(ref _isTaked, 0);
+                if (taked)
+                {
+                    Thread.VolatileWrite(ref _isTaked, 0);
+                }
             }
         }
         public bool TryDequeue(out TType t)
         {
             var i = 0;
+            var taked = false;
             try
             {
                 for (i = 0; i < trycount; i++)
                 {
                     if (Interlocked.Exchange(ref _isTaked, 1) == 0)
                     {
+                        taked = true;
                         if (_queue.Count > 0)
                         {
                             t = _queue.Dequeue();
@@ -100,7 +107,10 @@ namespace Assets.Plugins.Scripts.Comlib.Tools
             }
             finally
             {
-                Thread.VolatileWrite(ref _isTaked, 0);
+                if (taked)
+                {
+                    Thread.VolatileWrite(ref _isTaked, 0);
+                }
             }
         }
     }
