@@ -228,26 +228,28 @@ public class UpdateManagerTest : Scene
     [Fact]
     public void LosingWifiPausesTheDownloadUntilSureOrTheNetworkComesBack()
     {
-        byte[] apk = Bytes(768 * 1024);
+        byte[] apk = Bytes(1344 * 1024);
         File.WriteAllBytes(folder + "/game.apk", apk);
         JsonData answer = Answer("301");
         answer["newPacket"] = url + "game.apk";
         answer["newPacket2"] = "";
         answer["sign"] = Md5(apk);
-        answer["size"] = "768";
+        answer["size"] = "1344";
         Write(answer);
         Serve(64);
         CheckUpdate();
-        Assert.True(Shown("总大小为768KB"));
+        Assert.True(Shown("总大小为1.3MB"));
         Click("Btn_Sure");
         Assert.True(RunUntil(() => File.Exists(SystemConfig.DownPath + "/game.apk")));
         Application.internetReachability = NetworkReachability.ReachableViaCarrierDataNetwork;
-        Assert.True(Shown("KB资源等待下载，建议在wifi环境下更新", 7000));
+        Assert.True(Shown("资源等待下载，建议在wifi环境下更新", 7000));
         RunUntil(() => false, 200);
         long paused = new FileInfo(SystemConfig.DownPath + "/game.apk").Length;
         RunUntil(() => false, 300);
         Assert.Equal(paused, new FileInfo(SystemConfig.DownPath + "/game.apk").Length);
         Click("Btn_Center");
+        // sure on mobile data: the next checks let it go on there
+        Assert.False(RunUntil(() => HttpDownLoad.Instance.IsPauseState(), 5500));
 
         Application.internetReachability = NetworkReachability.NotReachable;
         Assert.True(RunUntil(() => HttpDownLoad.Instance.IsPauseState(), 7000));

@@ -131,6 +131,7 @@ namespace Assets.Plugins.Scripts.DownUpdate
                 float completeSize = FileUtils.GetFileSize(_downFileName);
                 string downMBLab = AutoKbOrMb(_totalSize - completeSize);
                 SystemAlert.Instance.Show("剩余"+ downMBLab + "资源等待下载，建议在wifi环境下更新。\n确认下载？", ()=> {
+                    _netState = Application.internetReachability;
                     HttpDownLoad.Instance.RestartDownloadTask();
                 }, "确定");
             } else {
