@@ -67,7 +67,12 @@ public class ScreensTest : Scene
     public void LongAlertOffersSureAndCancel()
     {
         int cancel = 0;
-        SystemAlert.Instance.Show("是否重新连接", () => { }, () => cancel++, "确定", "取消");
+        // a handler may open the next alert, whose handlers then run
+        SystemAlert.Instance.Show("是否重新连接", () =>
+        {
+            SystemAlert.Instance.Show("是否重新连接", () => { }, () => cancel++, "确定", "取消");
+        }, () => { }, "确定", "取消");
+        Click("Btn_Sure");
         Assert.False(Child("Btn_Center").activeSelf);
         Assert.Equal("取消", TextOf("TxtCancel"));
         Click("Btn_Cancel");

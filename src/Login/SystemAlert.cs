@@ -112,25 +112,27 @@ namespace Assets.Plugins.Scripts.Login
         void OnClickBtn(GameObject obj)
         {
             _isShowing = false;
-            // Hidden before the handler runs, so a handler may open a new alert; the nulling below
-            // would then clear that alert's new handlers.
+            // Hidden and cleared before the handler runs, so a handler may open a new alert with
+            // its own handlers.
             Hide(false);
+            Action sureHandler = _sureHandler;
+            Action canCelHandler = _canCelHandler;
+            _sureHandler = null;
+            _canCelHandler = null;
             if (obj == _btnSure.gameObject || obj == _btnCenter.gameObject)
             {
-                if (null != _sureHandler)
+                if (null != sureHandler)
                 {
-                    _sureHandler();
+                    sureHandler();
                 }
             }
             else
             {
-                if (null != _canCelHandler)
+                if (null != canCelHandler)
                 {
-                    _canCelHandler();
+                    canCelHandler();
                 }
             }
-            _sureHandler = null;
-            _canCelHandler = null;
         }
         #endregion
     }
