@@ -15,7 +15,7 @@ public class ScreensTest : Scene
     [Fact]
     public void ApkLoadingEasesToItsTargetThenHidesAndCallsBackOnce()
     {
-        int ended = 0;
+        int ended = 0, again = 0;
         ApkLoading.Instance.ShowProgress("加载配置", 0.5f, () => ended++);
         Assert.True(Child("ProBar").activeInHierarchy);
         Assert.Equal("加载配置", TextOf("Txt_ProcessInfo"));
@@ -26,8 +26,20 @@ public class ScreensTest : Scene
         Assert.True(RunUntil(() => ended == 1));
         Assert.False(Child("ProBar").activeInHierarchy);
         Assert.Contains("[Txt_ProcessNum] 100%", Output);
+
+        // shown again at once: it stays until its own end, whose callback may set the next one
+        ApkLoading.Instance.ShowProgress("进入游戏", 0.5f, () =>
+        {
+            ended++;
+            ApkLoading.Instance.Show(string.Empty, () => again++);
+        });
         RunUntil(() => false, 300);
         Assert.Equal(1, ended);
+        Assert.True(Child("ProBar").activeInHierarchy);
+        ApkLoading.Instance.SetProgress(1);
+        Assert.True(RunUntil(() => ended == 2));
+        ApkLoading.Instance.Hide();
+        Assert.Equal(1, again);
     }
 
     [Fact]

@@ -302,10 +302,9 @@ namespace Assets.Plugins.Scripts.Login
             }
             _txtProcessNum.text = Mathf.RoundToInt(_loadBar.value * 100) + "%";
             // 加载进度结束后隐藏界面
-            if (_loadBar.value >= 1)
+            if (_loadBar.value >= 1 && _endTimeKey == 0)
             {
-                // Each tick at or above 1 adds another 100 ms hide timer; only the last key is
-                // kept for ClearTimeKey.
+                // One 100 ms hide timer only; _endTimeKey is reset by ClearTimeKey.
                 _endTimeKey = EventQueue.AddTimer(100, 0, _Hide);
             }
         }
@@ -322,8 +321,8 @@ namespace Assets.Plugins.Scripts.Login
                 _txtProcessInfo.text = string.Empty;
             }
             ClearTimeKey();
-            // Callback runs after timers are cleared and is nulled afterwards, so it fires at most
-            // once per Show.
+            // Callback runs after timers are cleared and is nulled before it runs, so it fires at
+            // most once per Show and may set a new one.
             DoCallback();
         }
 
@@ -331,8 +330,9 @@ namespace Assets.Plugins.Scripts.Login
         {
             if (null != _endCallBackAction)
             {
-                _endCallBackAction();
+                Action endAction = _endCallBackAction;
                 _endCallBackAction = null;
+                endAction();
             }
         }
 
