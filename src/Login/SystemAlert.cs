@@ -61,7 +61,7 @@ namespace Assets.Plugins.Scripts.Login
         }
 
         /// <summary>
-        /// Passing false keeps the handlers so OnClickBtn can still invoke them after hiding.
+        /// Passing false keeps the handlers.
         /// </summary>
         public void Hide(bool needClearCallBack = true)
         {
@@ -112,13 +112,11 @@ namespace Assets.Plugins.Scripts.Login
         void OnClickBtn(GameObject obj)
         {
             _isShowing = false;
-            // Hidden and cleared before the handler runs, so a handler may open a new alert with
-            // its own handlers.
-            Hide(false);
             Action sureHandler = _sureHandler;
             Action canCelHandler = _canCelHandler;
-            _sureHandler = null;
-            _canCelHandler = null;
+            // Hidden and cleared before the handler runs, so a handler may open a new alert with
+            // its own handlers.
+            Hide();
             if (obj == _btnSure.gameObject || obj == _btnCenter.gameObject)
             {
                 if (null != sureHandler)
