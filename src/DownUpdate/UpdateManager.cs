@@ -76,13 +76,13 @@ namespace Assets.Plugins.Scripts.DownUpdate
             
             //客户端IP
             Main.clientIp = JsonUtil.GetJsonString(jsonData, "srcIp", JsonUtil.jsonOption);
-            //服务器分配的渠道号finish
+            //服务器分配的渠道号
             Main.REAL_PFNUM = Convert.ToInt32(JsonUtil.GetJsonString(jsonData, "pfId", JsonUtil.jsonOption));
-            //服务器分配的渠道名称finish
+            //服务器分配的渠道名称
             Main.REAL_PFNAME = JsonUtil.GetJsonString(jsonData, "pfName", JsonUtil.jsonOption);
-            //服务器分配的来源代理号finish
+            //服务器分配的来源代理号
             Main.REAL_AGENTID = Convert.ToInt32(JsonUtil.GetJsonString(jsonData, "agentId", JsonUtil.jsonOption));
-            //服务器分配的来源代理名称finish
+            //服务器分配的来源代理名称
             Main.REAL_AGENTNAME = JsonUtil.GetJsonString(jsonData, "agentName", JsonUtil.jsonOption);
             //upf域名压力分配
             Main.UPF_NUM = Convert.ToInt32(JsonUtil.GetJsonString(jsonData, "upf", JsonUtil.jsonOption));
