@@ -27,19 +27,19 @@ public class SafeQueueTest
     public void TryMethodsReleaseOnlyTheLockTheyTook()
     {
         SafeQueue<string> queue = new SafeQueue<string>();
-        FieldInfo taked = typeof(SafeQueue<string>).GetField("_isTaked", BindingFlags.NonPublic | BindingFlags.Instance);
+        FieldInfo taken = typeof(SafeQueue<string>).GetField("_isTaken", BindingFlags.NonPublic | BindingFlags.Instance);
         string t;
         // another thread holds the lock for all attempts
-        taked.SetValue(queue, 1);
+        taken.SetValue(queue, 1);
         Assert.False(queue.TryEnqueue("a"));
         Assert.False(queue.TryDequeue(out t));
-        Assert.Equal(1, taked.GetValue(queue));
+        Assert.Equal(1, taken.GetValue(queue));
 
-        taked.SetValue(queue, 0);
+        taken.SetValue(queue, 0);
         Assert.True(queue.TryEnqueue("a"));
         Assert.True(queue.TryDequeue(out t));
         Assert.Equal("a", t);
         Assert.False(queue.TryDequeue(out t));
-        Assert.Equal(0, taked.GetValue(queue));
+        Assert.Equal(0, taken.GetValue(queue));
     }
 }

@@ -515,16 +515,16 @@ namespace Assets.Plugins.Scripts.DownUpdate
         /// <summary>
         /// 自动以KB或MB 返回
         /// </summary>
-        /// <param name="kb"></param>
+        /// <param name="size"></param>
         /// <returns></returns>
-        public static string AutoByteOrMb(double kb) {
+        public static string AutoByteOrMb(double size) {
             string mbLab;
-            if (kb < 1048576) {
-                kb = Math.Round(kb / 1024);
-                mbLab = kb + "KB";
+            if (size < 1048576) {
+                size = Math.Round(size / 1024);
+                mbLab = size + "KB";
             } else {
-                kb = Math.Round(kb / 1048576, 1);
-                mbLab = kb + "MB";
+                size = Math.Round(size / 1048576, 1);
+                mbLab = size + "MB";
             }
             return mbLab;
         }

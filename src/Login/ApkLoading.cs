@@ -227,9 +227,9 @@ namespace Assets.Plugins.Scripts.Login
             SetProgress(curProgress);
         }
 
-        public void UpdateLoadingBg(Texture2D text)
+        public void UpdateLoadingBg(Texture2D texture)
         {
-            _backGround.texture = text;
+            _backGround.texture = texture;
         }
         void CreateApkLoading()
         {

@@ -22,7 +22,7 @@ namespace Assets.Plugins.Scripts.Login
         private Text _btnCenterLabel;
         private bool _isShowing;
         private Action _sureHandler;
-        private Action _canCelHandler;
+        private Action _cancelHandler;
 
         #region public method
         public void Show(string msg, Action sure = null, string label = "确定")
@@ -42,7 +42,7 @@ namespace Assets.Plugins.Scripts.Login
             // Brought to the front by sibling order and a large negative z.
             _alert.gameObject.transform.localPosition = new Vector3(0, 0, -10000);
             _sureHandler = sure;
-            _canCelHandler = cancel;
+            _cancelHandler = cancel;
             // When a GM address is configured it is appended to every message on a new line.
             if (SystemConfig.gmUrl != string.Empty)
             {
@@ -71,7 +71,7 @@ namespace Assets.Plugins.Scripts.Login
                 if (needClearCallBack)
                 {
                     _sureHandler = null;
-                    _canCelHandler = null;
+                    _cancelHandler = null;
                 }
             }
         }
@@ -113,7 +113,7 @@ namespace Assets.Plugins.Scripts.Login
         {
             _isShowing = false;
             Action sureHandler = _sureHandler;
-            Action canCelHandler = _canCelHandler;
+            Action cancelHandler = _cancelHandler;
             // Hidden and cleared before the handler runs, so a handler may open a new alert with
             // its own handlers.
             Hide();
@@ -126,9 +126,9 @@ namespace Assets.Plugins.Scripts.Login
             }
             else
             {
-                if (null != canCelHandler)
+                if (null != cancelHandler)
                 {
-                    canCelHandler();
+                    cancelHandler();
                 }
             }
         }

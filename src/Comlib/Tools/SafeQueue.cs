@@ -4,13 +4,13 @@ using System.Threading;
 namespace Assets.Plugins.Scripts.Comlib.Tools
 {
     /// <summary>
-    /// Access to the inner queue is guarded by a spin lock held in _isTaked, where 0 means free and
+    /// Access to the inner queue is guarded by a spin lock held in _isTaken, where 0 means free and
     /// 1 means held.
     /// </summary>
     public class SafeQueue<TType>
     {
         private readonly Queue<TType> _queue;
-        private int _isTaked;
+        private int _isTaken;
         /// <summary>
         /// Upper bound on lock attempts in the Try methods. Each attempt busy-waits without
         /// sleeping.
@@ -28,12 +28,12 @@ namespace Assets.Plugins.Scripts.Comlib.Tools
             // flag.
             try
             {
-                while (Interlocked.Exchange(ref _isTaked, 1) != 0) ;
+                while (Interlocked.Exchange(ref _isTaken, 1) != 0) ;
                 _queue.Enqueue(t);
             }
             finally
             {
-                Thread.VolatileWrite(ref _isTaked, 0);
+                Thread.VolatileWrite(ref _isTaken, 0);
             }
         }
 
@@ -42,7 +42,7 @@ namespace Assets.Plugins.Scripts.Comlib.Tools
         {
             try
             {
-                while (Interlocked.Exchange(ref _isTaked, 1) != 0) ;
+                while (Interlocked.Exchange(ref _isTaken, 1) != 0) ;
                 if (_queue.Count > 0)
                 {
                     var t = _queue.Dequeue();
@@ -54,7 +54,7 @@ namespace Assets.Plugins.Scripts.Comlib.Tools
             }
             finally
             {
-                Thread.VolatileWrite(ref _isTaked, 0);
+                Thread.VolatileWrite(ref _isTaken, 0);
             }
 
         }
@@ -62,14 +62,14 @@ namespace Assets.Plugins.Scripts.Comlib.Tools
         public bool TryEnqueue(TType t)
         {
             var i = 0;
-            var taked = false;
+            var taken = false;
             try
             {
                 for (i = 0; i < trycount; i++)
                 {
-                    if (Interlocked.Exchange(ref _isTaked, 1) == 0)
+                    if (Interlocked.Exchange(ref _isTaken, 1) == 0)
                     {
-                        taked = true;
+                        taken = true;
                         _queue.Enqueue(t);
                         return true;
                     }
@@ -78,23 +78,23 @@ namespace Assets.Plugins.Scripts.Comlib.Tools
             }
             finally
             {
-                if (taked)
+                if (taken)
                 {
-                    Thread.VolatileWrite(ref _isTaked, 0);
+                    Thread.VolatileWrite(ref _isTaken, 0);
                 }
             }
         }
         public bool TryDequeue(out TType t)
         {
             var i = 0;
-            var taked = false;
+            var taken = false;
             try
             {
                 for (i = 0; i < trycount; i++)
                 {
-                    if (Interlocked.Exchange(ref _isTaked, 1) == 0)
+                    if (Interlocked.Exchange(ref _isTaken, 1) == 0)
                     {
-                        taked = true;
+                        taken = true;
                         if (_queue.Count > 0)
                         {
                             t = _queue.Dequeue();
@@ -107,9 +107,9 @@ namespace Assets.Plugins.Scripts.Comlib.Tools
             }
             finally
             {
-                if (taked)
+                if (taken)
                 {
-                    Thread.VolatileWrite(ref _isTaked, 0);
+                    Thread.VolatileWrite(ref _isTaken, 0);
                 }
             }
         }
