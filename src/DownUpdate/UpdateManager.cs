@@ -279,7 +279,7 @@ namespace Assets.Plugins.Scripts.DownUpdate
             FileUtils.CreateDirectory(downPath);
             Tools.Zip.UnZip(zipPath, downPath, (long total, long num)=> {
                 Single<MainDriver>.Instance.Invoke(()=> {
-                    float rate = (float)num/ (float)total;
+                    float rate = (float)num / total;
                     Single<ApkLoading>.Instance.ShowProgress("正在安装游戏数据", rate);
                 });
             },(List<string> files)=> {
@@ -465,8 +465,7 @@ namespace Assets.Plugins.Scripts.DownUpdate
         private string GetFileNameByJsonData(JsonData jsonData) {
             string url = JsonUtil.GetJsonString(jsonData, "newPacket", JsonUtil.jsonNotNull);
             string clientFileName = FileUtils.GetFileName(url, '/').Split('?')[0];
-            string file = SystemConfig.DownPath + "/" + clientFileName;
-            return file;
+            return SystemConfig.DownPath + "/" + clientFileName;
         }
 
         /// <summary>

@@ -45,8 +45,7 @@ namespace Assets.Plugins.Scripts.Comlib.Tools
                 while (Interlocked.Exchange(ref _isTaken, 1) != 0) ;
                 if (_queue.Count > 0)
                 {
-                    var t = _queue.Dequeue();
-                    return t;
+                    return _queue.Dequeue();
                 }
                 // An empty queue yields default(TType), which looks the same as a stored default
                 // value.
@@ -61,11 +60,10 @@ namespace Assets.Plugins.Scripts.Comlib.Tools
 
         public bool TryEnqueue(TType t)
         {
-            var i = 0;
             var taken = false;
             try
             {
-                for (i = 0; i < trycount; i++)
+                for (var i = 0; i < trycount; i++)
                 {
                     if (Interlocked.Exchange(ref _isTaken, 1) == 0)
                     {
@@ -86,11 +84,10 @@ namespace Assets.Plugins.Scripts.Comlib.Tools
         }
         public bool TryDequeue(out TType t)
         {
-            var i = 0;
             var taken = false;
             try
             {
-                for (i = 0; i < trycount; i++)
+                for (var i = 0; i < trycount; i++)
                 {
                     if (Interlocked.Exchange(ref _isTaken, 1) == 0)
                     {
